@@ -5,7 +5,7 @@ using UnityEngine;
 /// the two merge. Renderer 0 is the cat, renderer 1 its glow.
 /// </summary>
 public class Cat : MonoBehaviour {
-  public const float EarnInterval = 2f;
+  private const float EarnInterval = 2f;
 
   public GameController GameController;
   public SpriteRenderer Body;

@@ -12,7 +12,7 @@ public class CatShopPopup : MonoBehaviour {
     return Elements;
   }
 
-  public static long GetPrice(int level) {
+  private static long GetPrice(int level) {
     return (long) (10 * System.Math.Pow(3, level) *
                    System.Math.Pow(1.2, BaseProfile.instance.GetCatPurchased(level + 1)));
   }

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// </summary>
 public class UpgradeShopPopup : MonoBehaviour {
   public const int MultiplierPrice = 10;
-  public const int MultiplierSeconds = 3600;
+  private const int MultiplierSeconds = 3600;
   private static readonly int[] _coinUpgrades = {1, 3, 4};
   // Upgrade 1 stops at 9, so the crate interval, 10 - upd1lvl, stays above zero.
   private static readonly int[] _topLevel = {0, 9, 0, 10, 10};
@@ -34,7 +34,7 @@ public class UpgradeShopPopup : MonoBehaviour {
   }
 
   /// <summary>Four times the price with each level.</summary>
-  public static long GetPrice(int upgrade) {
+  private static long GetPrice(int upgrade) {
     return _startPrice[upgrade] << (2 * Level(upgrade));
   }
 

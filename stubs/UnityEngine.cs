@@ -178,7 +178,6 @@ namespace UnityEngine {
     public Vector3 position;
     public Vector3 localScale = Vector3.one;
     public Transform parent { get; private set; }
-    public int childCount { get { return Children.Count; } }
 
     public void SetParent(Transform newParent) {
       if (parent != null) parent.Children.Remove(this);

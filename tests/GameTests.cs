@@ -80,12 +80,13 @@ public class GameTests : IDisposable {
 
   [Fact]
   public void CratesComeEveryTenSecondsLessTheUpgrade() {
-    Returning().upd1lvl = 4;
+    Returning();
     Start();
-    Run("wait 3");
+    Run("call GameController.OpenUpgradeShop", "call UpgradeShopPopup.BuyUpgrade 1", "call GameController.CloseUpgradeShop",
+        "wait 4.5");
     Assert.InRange(_gc.FilledCrate.fillAmount, 0.45f, 0.55f);
     Assert.Empty(Crates());
-    Run("wait 3.1");
+    Run("wait 4.6");
     Assert.Single(Crates());
   }
 
@@ -208,12 +209,14 @@ public class GameTests : IDisposable {
     profile.coins = 700;
     profile.crystalls = UpgradeShopPopup.MultiplierPrice;
     Start();
+    SpawnCats(0);
     Assert.True(_gc.AttentionUpgrade.activeSelf);
     Run("call GameController.OpenUpgradeShop", "call UpgradeShopPopup.BuyUpgrade 4",
         "call UpgradeShopPopup.BuyUpgrade 3", "call UpgradeShopPopup.BuyMultiplier");
     Assert.Equal(new long[] {1, 1, 0, 0}, new long[] {profile.upd4lvl, profile.upd3lvl, profile.coins, profile.crystalls});
     Assert.False(_gc.AttentionUpgrade.activeSelf);
     Assert.True(_gc.isMultiplierScore && _gc.MultiplierIcon.activeSelf);
+    Assert.Equal("2 C/S", _gc.cps.text);
     Run("call GameController.CloseUpgradeShop");
     profile.multiplierEndTimestamp = GameController.GetCurrentTime() - 1;
     _gc.UpgradeShopPopup.GetComponent<UpgradeShopPopup>().CheckTimer();
@@ -276,6 +279,7 @@ public class GameTests : IDisposable {
     Start();
     Assert.Equal(90000, profile.coins);
     Assert.Equal(3, Crates().Length);
+    Assert.All(Crates(), c => Assert.InRange(c.transform.position.y, GameController.GameArea.yMin, GameController.GameArea.yMax));
     Run("call PopupController.Ok");
     Assert.Equal(135000, profile.coins);
   }
