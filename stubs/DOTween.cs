@@ -50,11 +50,9 @@ namespace DG.Tweening {
     }
 
     public void Kill(bool complete = false) {
-      if (complete && DOTween.Active.Remove(this)) {
-        Advance(Duration * Loops - Elapsed);
-        if (Completed != null) Completed();
-      }
-      DOTween.Active.Remove(this);
+      if (!DOTween.Active.Remove(this) || !complete) return;
+      Advance(Duration * Loops - Elapsed);
+      if (Completed != null) Completed();
     }
   }
 

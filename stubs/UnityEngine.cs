@@ -247,11 +247,9 @@ namespace UnityEngine {
 
   public static class Physics2D {
     public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) {
-      return All.Where(g => g.activeInHierarchy).SelectMany(g => g.Components.OfType<BoxCollider2D>())
+      return Object.All.Where(g => g.activeInHierarchy).SelectMany(g => g.Components.OfType<BoxCollider2D>())
               .Where(c => c.enabled && c.Holds(origin)).Select(c => new RaycastHit2D {collider = c}).ToArray();
     }
-
-    static List<GameObject> All { get { return Object.All; } }
   }
 
   public class Renderer : Component {
