@@ -4,6 +4,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using UnityEngine.Android;
 using System.Linq;
+using System.Globalization;
 /// <summary>
 /// Reads and writes the "app_name" string in the per-language Android strings.xml files under
 /// Assets/Plugins/Android/res.
@@ -49,11 +50,14 @@ public class ApplicationNameXMLParser
 
        
         string lang_ = string.Empty;
-        // English maps to the default "values" folder; any other language gets a suffix from the
-        // first two letters of its enum name, e.g. French gives "values-fr".
+        // English maps to the default "values" folder; any other language gets the two-letter code
+        // of the culture with its English name, e.g. German gives "values-de". A name no culture
+        // carries keeps its first two letters.
         if (lang != SystemLanguage.English)
         {
-            lang_ = "-"+lang.ToString().Substring(0, 2).ToLower();
+            var culture = CultureInfo.GetCultures(CultureTypes.NeutralCultures)
+                .FirstOrDefault(c => c.EnglishName == lang.ToString());
+            lang_ = "-"+(culture != null ? culture.TwoLetterISOLanguageName : lang.ToString().Substring(0, 2).ToLower());
         }
         string filepath = string.Format(stringsPath, lang_);
         filepath = System.IO.Path.Combine(Application.dataPath, filepath);
@@ -79,6 +83,8 @@ public class ApplicationNameXMLParser
     public static XmlDocument GetApplicationNameOnXml(SystemLanguage lang)
     {
         string _patchXml = GetPathOnAplicationNAmeXML(lang);
+        if (_patchXml == null)
+            return null; // no strings file for this language
         XmlDocument xmlDoc = new XmlDocument(); // Create an XML document object
         // Null resolver keeps Load from fetching external DTDs or entities.
         xmlDoc.XmlResolver = null;
@@ -89,6 +95,8 @@ public class ApplicationNameXMLParser
     public static XmlNode GetApp_nameNode(SystemLanguage lang)
     {
         XmlDocument xmlDoc = GetApplicationNameOnXml(lang);
+        if (xmlDoc == null)
+            return null;
 
         //access to nood 
         XmlElement root = xmlDoc.DocumentElement; //get the root element of xmlDocument.

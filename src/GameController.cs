@@ -394,6 +394,11 @@ public class GameController : MonoBehaviour {
     for (var i = 0; i < CatSprites.Length; i++)
       RessurectCatAtLevel(i, BaseProfile.instance.GetCatAtGame(i + 1));
 
+    // Saved crates are recreated before the missed ones, so they count against the cap when the
+    // missed crates are spawned.
+    for (var i = 0; i < CatSprites.Length; i++)
+      RessurectCrateAtLevel(i, BaseProfile.instance.GetCrateAtGame(i + 1));
+
     var lastGeneratedCrateTime = BaseProfile.instance.lastCrateGeneratedTimestamp;
     var now = GetCurrentTime();
     if (lastGeneratedCrateTime > 0) {
@@ -422,11 +427,6 @@ public class GameController : MonoBehaviour {
       // truncated in the modulus.
       _crateAppearTime = _crateTimeFull - (now - lastGeneratedCrateTime) % (int) _crateTimeFull;
     }
-
-    // Saved crates are recreated after the missed ones, so they are not counted against the cap
-    // when the missed crates are spawned.
-    for (var i = 0; i < CatSprites.Length; i++)
-      RessurectCrateAtLevel(i, BaseProfile.instance.GetCrateAtGame(i + 1));
   }
 
   private void RessurectCatAtLevel(int lvl, int num) {

@@ -326,16 +326,19 @@ public class GameTests : IDisposable {
   public void AppNameIsReadAndWrittenForItsLanguageOnly() {
     var english = StringsXml("values", "Cats");
     StringsXml("values-fr", "Chats");
+    StringsXml("values-de", "Katzen");
     ApplicationNameXMLParser.SetNameToXml(SystemLanguage.French, "Chats Fusion");
     Assert.Equal("Chats Fusion", ApplicationNameXMLParser.GetNameToField(SystemLanguage.French));
     Assert.Equal("Cats", ApplicationNameXMLParser.GetNameToField(SystemLanguage.English));
     Assert.Contains(">Cats<", File.ReadAllText(english));
+    Assert.Equal("Katzen", ApplicationNameXMLParser.GetNameToField(SystemLanguage.German));
   }
 
   [Fact]
-  public void AMissingStringsXmlThrowsAndLeavesItsFolder() {
-    Assert.Throws<ArgumentNullException>(() => ApplicationNameXMLParser.GetNameToField(SystemLanguage.German));
-    Assert.True(Directory.Exists(Path.Combine(Application.dataPath, "Plugins/Android/res/values-ge")));
+  public void AMissingStringsXmlGivesNoNameAndIsNotWritten() {
+    Assert.Equal("", ApplicationNameXMLParser.GetNameToField(SystemLanguage.German));
+    ApplicationNameXMLParser.SetNameToXml(SystemLanguage.German, "Katzen");
+    Assert.False(File.Exists(Path.Combine(Application.dataPath, "Plugins/Android/res/values-de/strings.xml")));
   }
 
   [Fact]
