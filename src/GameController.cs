@@ -205,7 +205,7 @@ public class GameController : MonoBehaviour {
     CurrLayer = -1;
     MoveToLevel(0, false);
 
-    MultiplierIcon.gameObject.SetActive(false);
+    MultiplierIcon.SetActive(false);
 
     UpgradeShopPopup.GetComponent<UpgradeShopPopup>().CheckTimer();
 
@@ -298,7 +298,7 @@ public class GameController : MonoBehaviour {
     _xCrateSpawnPoint = Random.Range(GameArea.xMin, GameArea.xMax);
 
     var crateObject = Instantiate(SpineCrate,
-            new Vector3(_xCrateSpawnPoint, _yCrateSpawnPoint, -100f), Quaternion.identity).gameObject;
+            new Vector3(_xCrateSpawnPoint, _yCrateSpawnPoint, -100f), Quaternion.identity);
     crateObject.transform.SetParent(ParentToObjects);
     var crate = crateObject.GetComponent<Crate>();
     crate.SetStartState(BaseProfile.instance.upd4lvl,
@@ -480,7 +480,7 @@ public class GameController : MonoBehaviour {
     // Spawn interval in seconds shrinks by one per upd1lvl level; at upd1lvl 10 it reaches zero,
     // which the fill and modulus math divide by.
     _crateTimeFull = 10 - BaseProfile.instance.upd1lvl;
-    _crateAppearTime = 10 - BaseProfile.instance.upd1lvl;
+    _crateAppearTime = _crateTimeFull;
   }
 
   /// <summary>
@@ -973,7 +973,7 @@ public class GameController : MonoBehaviour {
   private void ShowUnlockedPopup(int level) {
     DeactivateElemsColliders();
 
-    NewCatPopup.gameObject.SetActive(true);
+    NewCatPopup.SetActive(true);
     var cat = NewCatPopup.transform.GetChild(0).GetChild(0);
     var catLocalScale = cat.transform.localScale;
     var title = NewCatPopup.transform.GetChild(0).GetChild(2);
@@ -1012,7 +1012,7 @@ public class GameController : MonoBehaviour {
     // Rewinding first returns the cat image to its starting scale before the sequence is killed.
     _newCatSequence.Rewind();
     _newCatSequence.Kill(false);
-    NewCatPopup.gameObject.SetActive(false);
+    NewCatPopup.SetActive(false);
   }
 
   private void SpawnCrate (int level = -1, bool isGeneratedAtStart = false) {
@@ -1020,7 +1020,7 @@ public class GameController : MonoBehaviour {
     _xCrateSpawnPoint = Random.Range(-2.15f, 1.84f);
 
     var go = Instantiate(SpineCrate,
-            new Vector3(_xCrateSpawnPoint, _yCrateSpawnPoint, -100f), Quaternion.identity).gameObject;
+            new Vector3(_xCrateSpawnPoint, _yCrateSpawnPoint, -100f), Quaternion.identity);
     go.transform.SetParent(ParentToObjects);
     var c = go.GetComponent<Crate>();
 
@@ -1100,7 +1100,7 @@ public class GameController : MonoBehaviour {
   public void OnApplicationFocus(bool focus) {
     // Saving only after the offline reward is collected keeps startup focus events from
     // overwriting the stored timestamp.
-    if (_isRewardCollected == true) {
+    if (_isRewardCollected) {
       BaseProfile.instance.cps = cpsValue;
       BaseProfile.instance.lastTimestamp = GetCurrentTime();
       BaseProfile.instance.forceSave();
@@ -1219,7 +1219,7 @@ public class GameController : MonoBehaviour {
     cps.text = string.Format(Localizator.s("c_s"), FormatPrice(cpsValue));
     // Falls back to the bare number when the localized text gets too long.
     if (cps.text.Length > 15) {
-      cps.text = "" + FormatPrice(cpsValue);
+      cps.text = FormatPrice(cpsValue);
     }
 
     for (var i = 0; i < _crates.Count; i++) {

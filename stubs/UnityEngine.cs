@@ -75,7 +75,6 @@ namespace UnityEngine {
     internal bool Destroyed;
     public string tag = "Untagged";
     public Transform transform { get; private set; }
-    public GameObject gameObject { get { return this; } }
     public bool activeSelf { get; private set; } = true;
 
     public bool activeInHierarchy {
