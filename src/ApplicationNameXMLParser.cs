@@ -49,7 +49,7 @@ public class ApplicationNameXMLParser
 
 
        
-        string lang_ = string.Empty;
+        string suffix = string.Empty;
         // English maps to the default "values" folder; any other language gets the two-letter code
         // of the culture with its English name, e.g. German gives "values-de". A name no culture
         // carries keeps its first two letters.
@@ -57,9 +57,9 @@ public class ApplicationNameXMLParser
         {
             var culture = CultureInfo.GetCultures(CultureTypes.NeutralCultures)
                 .FirstOrDefault(c => c.EnglishName == lang.ToString());
-            lang_ = "-"+(culture != null ? culture.TwoLetterISOLanguageName : lang.ToString().Substring(0, 2).ToLower());
+            suffix = "-"+(culture != null ? culture.TwoLetterISOLanguageName : lang.ToString().Substring(0, 2).ToLower());
         }
-        string filepath = string.Format(stringsPath, lang_);
+        string filepath = string.Format(stringsPath, suffix);
         filepath = System.IO.Path.Combine(Application.dataPath, filepath);
 
         // Creates the folder even when the file is then reported missing, so a lookup can leave an
@@ -82,13 +82,13 @@ public class ApplicationNameXMLParser
     }
     public static XmlDocument GetApplicationNameOnXml(SystemLanguage lang)
     {
-        string _patchXml = GetPathOnAplicationNAmeXML(lang);
-        if (_patchXml == null)
+        string path = GetPathOnAplicationNAmeXML(lang);
+        if (path == null)
             return null; // no strings file for this language
         XmlDocument xmlDoc = new XmlDocument(); // Create an XML document object
         // Null resolver keeps Load from fetching external DTDs or entities.
         xmlDoc.XmlResolver = null;
-        xmlDoc.Load(_patchXml); // Load the XML document from the specified file
+        xmlDoc.Load(path); // Load the XML document from the specified file
         return xmlDoc;
     }
 

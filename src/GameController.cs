@@ -456,10 +456,10 @@ public class GameController : MonoBehaviour {
       // gives (120 + 60) * 60 = 10800 s.
       long maxTime =
               (120 + (BaseProfile.instance.upd3lvl) * 30) * 60;
-      long time2 = secElapsed > maxTime ? maxTime : secElapsed;
+      long rewardSeconds = secElapsed > maxTime ? maxTime : secElapsed;
       // Uses the cps saved at the last focus or pause, not a value recomputed from the restored
       // cats.
-      long reward = time2 * BaseProfile.instance.cps;
+      long reward = rewardSeconds * BaseProfile.instance.cps;
 
       StartPopup.Show(string.Format(Localizator.s("offline_reward"), FormatPrice(reward)), () => {
           // The popup callback adds half the reward again on top of the full amount already
@@ -946,26 +946,26 @@ public class GameController : MonoBehaviour {
     var min = to * 6;
     var max = (to + 1) * 6;
     for (var i = 0; i < _cats.Count; i++) {
-      var c = _cats[i];
-      if (c.CatLevel >= min && c.CatLevel < max) {
-        c.IsHided = false;
-        c.SetSortingOrderLayer("game");
-        c.GetCollider().enabled = true;
+      var cat = _cats[i];
+      if (cat.CatLevel >= min && cat.CatLevel < max) {
+        cat.IsHided = false;
+        cat.SetSortingOrderLayer("game");
+        cat.GetCollider().enabled = true;
       } else {
-        c.IsHided = true;
-        c.SetSortingOrderLayer("default");
-        c.GetCollider().enabled = false;
+        cat.IsHided = true;
+        cat.SetSortingOrderLayer("default");
+        cat.GetCollider().enabled = false;
       }
     }
 
     for (var i = 0; i < _crates.Count; i++) {
-      var f = _crates[i];
+      var crate = _crates[i];
       if (CurrLayer != GetLayerByLevel(BaseProfile.instance.upd4lvl)) {
-        f.SetSortingOrderLayer("default");
-        f.GetCollider().enabled = false;
+        crate.SetSortingOrderLayer("default");
+        crate.GetCollider().enabled = false;
       } else {
-        f.SetSortingOrderLayer("game");
-        f.GetCollider().enabled = true;
+        crate.SetSortingOrderLayer("game");
+        crate.GetCollider().enabled = true;
       }
     }
   }
@@ -1022,23 +1022,23 @@ public class GameController : MonoBehaviour {
     var go = Instantiate(SpineCrate,
             new Vector3(_xCrateSpawnPoint, _yCrateSpawnPoint, -100f), Quaternion.identity);
     go.transform.SetParent(ParentToObjects);
-    var c = go.GetComponent<Crate>();
+    var crate = go.GetComponent<Crate>();
 
     if (level == -1) {
-      c.SetStartState(BaseProfile.instance.upd4lvl,
+      crate.SetStartState(BaseProfile.instance.upd4lvl,
               GetLayerByLevel(BaseProfile.instance.upd4lvl), false, isGeneratedAtStart);
     } else {
-      c.SetStartState(level, GetLayerByLevel(level), false, isGeneratedAtStart);
+      crate.SetStartState(level, GetLayerByLevel(level), false, isGeneratedAtStart);
     }
 
-    _crates.Add(c);
+    _crates.Add(crate);
 
     // Visibility follows the world of upd4lvl, not the level passed in.
     var isHided = CurrLayer != GetLayerByLevel(BaseProfile.instance.upd4lvl);
     if (isHided) {
-      c.SetSortingOrderLayer("default");
+      crate.SetSortingOrderLayer("default");
     } else {
-      c.SetSortingOrderLayer("game");
+      crate.SetSortingOrderLayer("game");
     }
   }
 
@@ -1049,18 +1049,18 @@ public class GameController : MonoBehaviour {
     // Raycast with zero direction returns every collider under the pointer, so the dragged cat and
     // one below it both appear.
     Vector2 pos2D = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-    var h = Physics2D.RaycastAll(pos2D, Vector2.zero);
-    for (var i = 0; i < h.Length; i++) {
-      if (h[i].transform.gameObject.CompareTag("cat")) {
-        for (var j = 0; j < h.Length; j++) {
-          if (!h[j].transform.gameObject.CompareTag("cat") || j == i)
+    var hits = Physics2D.RaycastAll(pos2D, Vector2.zero);
+    for (var i = 0; i < hits.Length; i++) {
+      if (hits[i].transform.gameObject.CompareTag("cat")) {
+        for (var j = 0; j < hits.Length; j++) {
+          if (!hits[j].transform.gameObject.CompareTag("cat") || j == i)
             continue;
 
-          var catOnField = h[i].transform.gameObject.GetComponent<Cat>();
-          var oldCat = h[j].transform.gameObject.GetComponent<Cat>();
+          var catOnField = hits[i].transform.gameObject.GetComponent<Cat>();
+          var oldCat = hits[j].transform.gameObject.GetComponent<Cat>();
           // Only cats of equal level merge; the first matching pair wins and the method returns.
           if (catOnField.CatLevel == oldCat.CatLevel) {
-            Vector3 pos = h[i].transform.position;
+            Vector3 pos = hits[i].transform.position;
             int newLvl = catOnField.CatLevel;
             newLvl++;
             catOnField.Death();
@@ -1169,9 +1169,9 @@ public class GameController : MonoBehaviour {
 
     if (Input.GetMouseButtonDown(0)) {
       Vector2 pos2D = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-      var h = Physics2D.RaycastAll(pos2D, Vector2.zero);
-      for (var i = 0; i < h.Length; i++) {
-        if (h[i].collider != null && h[i].collider.gameObject.CompareTag("crate")) {
+      var hits = Physics2D.RaycastAll(pos2D, Vector2.zero);
+      for (var i = 0; i < hits.Length; i++) {
+        if (hits[i].collider != null && hits[i].collider.gameObject.CompareTag("crate")) {
           if (isTutor) {
             if (seq3 != null) {
               seq3.Kill(false);
@@ -1187,11 +1187,11 @@ public class GameController : MonoBehaviour {
                     }, false);
           }
 
-          var crateComponent = h[i].collider.gameObject.GetComponent<Crate>();
+          var crateComponent = hits[i].collider.gameObject.GetComponent<Crate>();
           boxBreaking.Play();
           // The cat is spawned before the crate is removed, so at that moment the crate still
           // counts toward the limit.
-          SpawnCat(h[i].collider.transform.position, crateComponent.Level, false);
+          SpawnCat(hits[i].collider.transform.position, crateComponent.Level, false);
           crateComponent.Death();
           _crates.Remove(crateComponent);
           // Only one crate opens per tap.

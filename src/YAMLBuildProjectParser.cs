@@ -45,25 +45,25 @@ public class YAMLBuildProjectParser
         var deserializer = new DeserializerBuilder()
             .WithNamingConvention(new CamelCaseNamingConvention()) //propiedades de la clase toda en minuscula como en el yaml
             .Build();
-        var p = default(Dictionary<string, object>);
+        var config = default(Dictionary<string, object>);
         using (var reader = File.OpenText(path))
         {
-             p = deserializer.Deserialize<Dictionary<string, object>>(reader);
+             config = deserializer.Deserialize<Dictionary<string, object>>(reader);
         }
         // Assumes a top-level "variables" mapping; a missing key throws KeyNotFoundException and a
         // non-mapping value throws InvalidCastException.
-        var v = (Dictionary<object, object>)p["variables"];
-        v["BUNDLE_ID"] = BUNDLE_ID;
-        p["variables"] = v;
+        var variables = (Dictionary<object, object>)config["variables"];
+        variables["BUNDLE_ID"] = BUNDLE_ID;
+        config["variables"] = variables;
         var stringBuilder = new StringBuilder();
         var writer = new StringWriter(stringBuilder);
-        var Serializer = new SerializerBuilder().Build();
-        Serializer.Serialize(writer, p);
+        var serializer = new SerializerBuilder().Build();
+        serializer.Serialize(writer, config);
         // append false replaces the file; WriteLine adds one trailing newline after the serialized
         // text.
-        using (StreamWriter file1 = new StreamWriter(path, append: false))
+        using (StreamWriter file = new StreamWriter(path, append: false))
         {
-            file1.WriteLine(writer);
+            file.WriteLine(writer);
         }
     }
     private static YamlNode FindNodeWithName(YamlMappingNode mapping,string Name)
