@@ -105,9 +105,7 @@ public class ApplicationNameXMLParser
         XmlNodeList nodeCollection = root.GetElementsByTagName("string");
 
         //search
-        XmlNode _node = FindNodeWithPairAtributeNameValue(nodeCollection, "name", "app_name");
-
-        return _node;
+        return FindNodeWithPairAtributeNameValue(nodeCollection, "name", "app_name");
     }
     public static XmlNode FindNodeWithPairAtributeNameValue(XmlNodeList NodeCollection, string AttributeName, string AttributesValue)
     {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Linq;
 using YamlDotNet.RepresentationModel;
 using YamlDotNet.Serialization;
@@ -55,8 +54,7 @@ public class YAMLBuildProjectParser
         var variables = (Dictionary<object, object>)config["variables"];
         variables["BUNDLE_ID"] = BUNDLE_ID;
         config["variables"] = variables;
-        var stringBuilder = new StringBuilder();
-        var writer = new StringWriter(stringBuilder);
+        var writer = new StringWriter();
         var serializer = new SerializerBuilder().Build();
         serializer.Serialize(writer, config);
         // append false replaces the file; WriteLine adds one trailing newline after the serialized
