@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Each job through the start's own scene builder, frames and typed commands.</summary>
+/// <summary>The game, played through the host's scene builder, frames and typed commands.</summary>
 public class GameTests : IDisposable {
   private readonly string _dir = Directory.CreateTempSubdirectory().FullName;
   private GameController _gc;
